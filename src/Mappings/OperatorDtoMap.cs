@@ -1,0 +1,17 @@
+using Prireto.Common.DataAccess;
+using Prireto.Integration.VDV.DataAccess.Domain;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Prireto.Integration.VDV.DataAccess.PostgreSQL.Mappings;
+
+public class OperatorDtoMap : EntityTypeConfiguration<OperatorDto>
+{
+    protected override void BaseConfigure(EntityTypeBuilder<OperatorDto> builder)
+    {
+        builder.ToTable("operator");
+        // Operator ids are compared case-insensitively in the mapper, but this key compares them
+        // as the database does.
+        builder.HasKey(entity => entity.Id);
+    }
+}
