@@ -45,7 +45,10 @@ public class SystemDataContext : ISystemDataContext
         }
 
         if (tables.Count > 0)
-            Execute($"TRUNCATE TABLE {string.Join(", ", tables)}");
+        {
+            using var truncate = new NpgsqlCommand($"TRUNCATE TABLE {string.Join(", ", tables)}", connection);
+            truncate.ExecuteNonQuery();
+        }
     }
 
     public void Dispose()
