@@ -41,7 +41,7 @@ public class ReadTests : IAsyncLifetime
 
     [Theory]
     [InlineData("name", FilterOperator.Equal, "market SQUARE", "S2")]
-    [InlineData("code", FilterOperator.NotEqual, "CS", "S2,S3,S10")]
+    [InlineData("code", FilterOperator.NotEqual, "cs", "S2,S3,S10")]
     [InlineData("name", FilterOperator.Contains, "%", "S3")]
     [InlineData("name", FilterOperator.Contains, "_", "S3")]
     [InlineData("name", FilterOperator.StartsWith, "mar", "S2")]
@@ -63,6 +63,8 @@ public class ReadTests : IAsyncLifetime
     {
         var sorted = await Vdv.Reader.LoadStopsAsync(new DynamicFilterParams { Sorts = [new SortParam { Field = "name", Descending = true }] });
         Assert.Equal(["S2", "S10", "S1", "S3"], sorted.Items.Select(stop => stop.StopId));
+        var byIdDescending = await Vdv.Reader.LoadStopsAsync(new DynamicFilterParams { Sorts = [new SortParam { Field = "id", Descending = true }] });
+        Assert.Equal(["S10", "S3", "S2", "S1"], byIdDescending.Items.Select(stop => stop.StopId));
 
         var page = await Vdv.Reader.LoadStopsAsync(new DynamicFilterParams { Pagination = new PaginationParams { PageNumber = 2, PageSize = 3 } });
         Assert.Equal((4, 2, 3), (page.TotalCount, page.PageNumber, page.PageSize));

@@ -275,10 +275,10 @@ WHERE  stop_id = @stop_id";
         var p     = $"f{parameters.Count}";
         var value = filter.Value?.ToString() ?? String.Empty;
         switch( filter.Operator ) {
-          // Equality is case-insensitive, but NotEqual below compares case-sensitively and matches
-          // NULL columns through IS DISTINCT FROM; the two are not exact opposites.
+          // Both ignore case and are exact opposites: NotEqual also matches NULL columns through
+          // IS DISTINCT FROM.
           case FilterOperator.Equal:        where.Append( $" AND LOWER( {column} ) = LOWER( @{p} )" ); break;
-          case FilterOperator.NotEqual:     where.Append( $" AND {column} IS DISTINCT FROM @{p}" ); break;
+          case FilterOperator.NotEqual:     where.Append( $" AND LOWER( {column} ) IS DISTINCT FROM LOWER( @{p} )" ); break;
           // The value is escaped only for the LIKE operators; Equal and NotEqual receive it
           // verbatim, where % and _ have no special meaning. Backslash is the default LIKE escape
           // in PostgreSQL, which EscapeLike relies on.
@@ -299,9 +299,9 @@ WHERE  stop_id = @stop_id";
       var orderBy = new List<string>();
       foreach( var sort in filterParams.Sorts ?? new List<SortParam>() ) {
         // Unknown or blank sort fields are skipped silently. Direction text comes from a bool,
-        // never from input.
+        // never from input, and applies to each expression of the column.
         if( !String.IsNullOrWhiteSpace( sort.Field ) && StopSortColumns.TryGetValue( sort.Field, out var column ) )
-          orderBy.Add( $"{column} {( sort.Descending ? "DESC" : "ASC" )} NULLS LAST" ); }
+          orderBy.AddRange( column.Split( ',' ).Select( part => $"{part.Trim()} {( sort.Descending ? "DESC" : "ASC" )} NULLS LAST" ) ); }
 
       // The default order is always appended last, even when the caller already sorts by id, so
       // rows with equal sort keys keep a fixed order across pages.
