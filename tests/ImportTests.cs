@@ -27,7 +27,7 @@ public class ImportTests
         };
         foreach (var (table, count) in counted)
             Assert.Equal(await Vdv.ScalarAsync($"SELECT COUNT(*) FROM vdv.{table}"), count);
-        Assert.Equal((2L, 5L, 8L, 7L, 14L), (statistics.Operators, statistics.Points, statistics.LineVariantPoints, statistics.ShapePoints, statistics.JourneyStopTimes));
+        Assert.Equal((3L, 5L, 8L, 7L, 14L), (statistics.Operators, statistics.Points, statistics.LineVariantPoints, statistics.ShapePoints, statistics.JourneyStopTimes));
         // S3 has no coordinates, so V2a keeps only its first shape point.
         Assert.Equal(1L, await Vdv.ScalarAsync("SELECT COUNT(*) FROM vdv.shape_point WHERE shape_id = 'V2a'"));
         Assert.Equal("7|2026-03-02|Standard|0|sample|feed-1|Publisher|1.0|2026-03-01 12:00:00", await Vdv.ScalarAsync(
@@ -63,6 +63,24 @@ public class ImportTests
         Assert.Equal(1L, await Vdv.ScalarAsync("SELECT COUNT(*) FROM vdv.feed_version WHERE is_current"));
         var tag = await Vdv.Writer.GetCurrentSourceTagAsync();
         Assert.Equal((ResponseStatus.Success, "feed-2"), (tag.Status, tag.Value));
+    }
+
+    [Fact]
+    public async Task SaveFeedAsync_FailingPartway_LeavesTheFirstFeed()
+    {
+        await Vdv.ResetAsync();
+
+        var second = new Vdv452Feed { Version = new VdvFeedVersion { SourceName = "second", SourceTag = "feed-2", ImportedAt = DateTime.Now } };
+        second.Operators.Add(new("OPC", 3, "Operator C"));
+        second.Points["P9"] = new() { Id = "P9", PointTypeNo = 1, Name = "Only" };
+        second.Variants["V9"] = new() { Id = "V9", LineId = "L9", VariantCode = null! };
+        var response = await Vdv.Writer.SaveFeedAsync(second);
+
+        Assert.Equal(ResponseStatus.Error, response.Status);
+        Assert.Equal("OPA,OPB,opa|S1,S10,S2,S3,X1|2", await Vdv.ScalarAsync(
+            "SELECT concat_ws('|', (SELECT string_agg(id, ',' ORDER BY id COLLATE \"C\") FROM vdv.operator), (SELECT string_agg(id, ',' ORDER BY id COLLATE \"C\") FROM vdv.point), " +
+            "(SELECT COUNT(*) FROM vdv.line))"));
+        Assert.Equal("feed-1", (await Vdv.Writer.GetCurrentSourceTagAsync()).Value);
     }
 
     [Fact]

@@ -58,7 +58,7 @@ public static class Vdv
 
 /// <summary>
 /// Two operators' lines: L1 (OPA, variants V1a S1-S2-S10 and V1b back) and L2 (OPB, V2a S2-S3);
-/// X1 is not a stop. Day type 1 runs on 2026-03-02 and 03, day type 2 on 2026-03-08.
+/// X1 is not a stop; V1a repeats sequence 2 (with X1), and the feed operator "opa" differs from OPA only in case. Day type 1 runs on 2026-03-02 and 03, day type 2 on 2026-03-08.
 /// </summary>
 public static class SampleFeed
 {
@@ -74,7 +74,7 @@ public static class SampleFeed
                 PublisherName = "Publisher", ExporterVersion = "1.0", ImportedAt = new DateTime(2026, 3, 1, 12, 0, 0)
             }
         };
-        feed.Operators.AddRange([new("OPA", 1, "Operator A"), new("OPB", 2, "Operator B")]);
+        feed.Operators.AddRange([new("OPA", 1, "Operator A"), new("OPB", 2, "Operator B"), new("opa", 4, "Operator a")]);
         AddPoint(feed, new() { Id = "S1", PointTypeNo = 1, PointNo = 1, Name = "Central Station", ShortName = "CS", PlatformName = "1", ZoneNo = 1, RefPointNo = 100, RefPointName = "Central", Latitude = 50.0, Longitude = 8.0 });
         AddPoint(feed, new() { Id = "S2", PointTypeNo = 1, PointNo = 2, Name = "Market Square", ShortName = "MS", ZoneNo = 2, Latitude = 50.1, Longitude = 8.1 });
         AddPoint(feed, new() { Id = "S3", PointTypeNo = 1, PointNo = 3, Name = "100% Park_Lane", ShortName = "PL", ZoneNo = 2 });
@@ -83,6 +83,7 @@ public static class SampleFeed
         feed.Lines["L1"] = new() { Id = "L1", ShortName = "1", DisplayName = "Central - Harbour", RouteType = 0, OperatorCode = "OPA" };
         feed.Lines["L2"] = new() { Id = "L2", ShortName = "2", DisplayName = "Market - Park", OperatorCode = "OPB" };
         AddVariant(feed, "V1a", "L1", "1", 1, "S1", "S2", "S10");
+        feed.VariantPoints["V1a"].Insert(2, new() { VariantId = "V1a", Sequence = 2, PointId = "X1" });
         AddVariant(feed, "V1b", "L1", "2", 2, "S10", "S2", "S1");
         AddVariant(feed, "V2a", "L2", "1", 1, "S2", "S3");
         feed.DayTypes.AddRange([new(1, "Weekday"), new(2, "Sunday")]);

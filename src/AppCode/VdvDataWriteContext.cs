@@ -30,10 +30,12 @@ public class VdvDataWriteContext : VdvDataContext
 
         var connection = await GetOpenNpgsqlConnectionAsync();
         // Tables are filled in a fixed order: operators and points first, then lines, routes,
-        // calendars, journeys and stop times. Each step truncates and copies on its own, with no
-        // enclosing transaction, so a failure partway leaves a mix of new and old data.
+        // calendars, journeys and stop times. Every truncate and copy and the version row share one
+        // transaction, so a failure or cancel partway leaves the previous feed as it was.
         try
         {
+            await using var transaction = await connection.BeginTransactionAsync(cancellationToken);
+
             statistics.Operators = await CopyAsync(
                 connection,
                 "operator",
@@ -108,7 +110,8 @@ public class VdvDataWriteContext : VdvDataContext
 
             // The version is marked current only after every table has been filled, so a failed
             // import never becomes the current feed.
-            await RecordFeedVersionAsync(connection, feed, cancellationToken);
+            await RecordFeedVersionAsync(connection, transaction, feed, cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
             // Refreshes the planner statistics after the wholesale replacement. Only the listed
             // tables are analyzed, and operator is not among them.
             await AnalyzeAsync(connection, cancellationToken);
@@ -152,8 +155,7 @@ public class VdvDataWriteContext : VdvDataContext
         var stopWatch = Stopwatch.StartNew();
         long count = 0;
 
-        // Each table is emptied just before it is refilled. If the copy then fails, that table
-        // stays empty or partial and the tables after it keep their old rows.
+        // Each table is emptied just before it is refilled, within the import's transaction.
         await using (var truncate = new NpgsqlCommand(
                          $"TRUNCATE TABLE {SchemaName}.{table}",
                          connection))
@@ -201,16 +203,13 @@ public class VdvDataWriteContext : VdvDataContext
         return count;
     }
 
-    private async Task RecordFeedVersionAsync(NpgsqlConnection connection, Vdv452Feed feed, CancellationToken cancellationToken)
+    private async Task RecordFeedVersionAsync(NpgsqlConnection connection, NpgsqlTransaction transaction, Vdv452Feed feed, CancellationToken cancellationToken)
     {
         var version = VdvDtoMapper.ToDto(feed.Version);
 
-        // Demote the previously current feed and record the new one as current within one transaction,
-        // so readers always see exactly one (or no) current feed.
-        await using var transaction = await connection.BeginTransactionAsync(cancellationToken);
-
-        // The demotion and the insert share one transaction. If the insert fails, the previous
-        // feed stays current.
+        // Demote the previously current feed and record the new one as current within the import's
+        // transaction, so readers always see exactly one (or no) current feed. If the insert fails,
+        // the previous feed stays current.
         await using (var clear = new NpgsqlCommand(
                          $"UPDATE {SchemaName}.feed_version SET is_current = false WHERE is_current",
                          connection,
@@ -243,8 +242,6 @@ public class VdvDataWriteContext : VdvDataContext
 
             await insert.ExecuteNonQueryAsync(cancellationToken);
         }
-
-        await transaction.CommitAsync(cancellationToken);
     }
 
     private async Task AnalyzeAsync(NpgsqlConnection connection, CancellationToken cancellationToken)

@@ -28,8 +28,9 @@ public static class VdvDtoMapper
 
     public static IEnumerable<OperatorDto> ToOperatorDtos(this Vdv452Feed feed, Prireto.Integration.VDV.Domain.VdvOperatorSettings settings)
     {
-        // Case is ignored here, so codes such as "ab" and "AB" yield one operator, the first seen.
-        var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // Codes compare by exact case, as operator.id and line.operator_id do: "ab" and "AB" are two
+        // operators; a repeated code yields the first seen.
+        var seen = new HashSet<string>(StringComparer.Ordinal);
 
         foreach (var vdvOperator in feed.Operators)
         {
@@ -37,8 +38,7 @@ public static class VdvDtoMapper
                 yield return new OperatorDto { Id = vdvOperator.Code, OperatorNo = vdvOperator.No, Name = vdvOperator.Name, Url = settings.OperatorUrl, Timezone = settings.TimeZoneInfo };
         }
 
-        // The configured operator is added last and only if no feed operator already has that id,
-        // ignoring case.
+        // The configured operator is added last and only if no feed operator already has that id.
         if (!string.IsNullOrWhiteSpace(settings.OperatorId) && seen.Add(settings.OperatorId))
             yield return new OperatorDto { Id = settings.OperatorId, Name = settings.OperatorName, Url = settings.OperatorUrl, Timezone = settings.TimeZoneInfo };
     }

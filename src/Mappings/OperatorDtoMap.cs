@@ -10,8 +10,7 @@ public class OperatorDtoMap : EntityTypeConfiguration<OperatorDto>
     protected override void BaseConfigure(EntityTypeBuilder<OperatorDto> builder)
     {
         builder.ToTable("operator");
-        // Operator ids are compared case-insensitively in the mapper, but this key compares them
-        // as the database does.
+        // Operator ids compare by exact case, in the mapper as in this key.
         builder.HasKey(entity => entity.Id);
     }
 }

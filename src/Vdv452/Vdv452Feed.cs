@@ -23,12 +23,13 @@ public class Vdv452Feed
 
     /// <summary>
     /// Per variant, its points that have coordinates, in sequence; the shape id is the variant id.
+    /// A repeated sequence keeps its first point, as line_variant_point does.
     /// </summary>
     public IEnumerable<Vdv452ShapePoint> EnumerateShapePoints()
     {
         foreach (var (variantId, variantPoints) in VariantPoints)
         {
-            foreach (var variantPoint in variantPoints.OrderBy(variantPoint => variantPoint.Sequence))
+            foreach (var variantPoint in variantPoints.OrderBy(variantPoint => variantPoint.Sequence).DistinctBy(variantPoint => variantPoint.Sequence))
             {
                 if (Points.TryGetValue(variantPoint.PointId, out var point) && point.Latitude is { } latitude && point.Longitude is { } longitude)
                     yield return new Vdv452ShapePoint(variantId, variantPoint.Sequence, latitude, longitude, variantPoint.DistanceTravelled ?? 0);

@@ -18,7 +18,8 @@ public class Vdv452Timetable
 
     /// <summary>
     /// The first point arrives at the journey's start; each next one after the travel time from
-    /// the one before. Departure is arrival plus dwell, 0 when none is given.
+    /// the one before. Departure is arrival plus dwell, 0 when none is given. A repeated sequence
+    /// keeps its first point, as line_variant_point does.
     /// </summary>
     public IEnumerable<Vdv452StopTime> EnumerateStopTimes(Vdv452Journey journey)
     {
@@ -27,7 +28,7 @@ public class Vdv452Timetable
 
         string? previousPointId = null;
         var departure = 0;
-        foreach (var variantPoint in variantPoints.OrderBy(variantPoint => variantPoint.Sequence))
+        foreach (var variantPoint in variantPoints.OrderBy(variantPoint => variantPoint.Sequence).DistinctBy(variantPoint => variantPoint.Sequence))
         {
             var arrival = previousPointId == null
                 ? journey.StartTimeSeconds
