@@ -51,10 +51,7 @@ public class ImportTests
         await Vdv.ResetAsync();
         Assert.Equal("feed-1", (await Vdv.Writer.GetCurrentSourceTagAsync()).Value);
 
-        var second = new Vdv452Feed { Version = new VdvFeedVersion { BaseVersion = 8, SourceName = "second", SourceTag = "feed-2", ImportedAt = DateTime.Now } };
-        second.Operators.Add(new("OPC", 3, "Operator C"));
-        second.Points["P9"] = new() { Id = "P9", PointTypeNo = 1, Name = "Only" };
-        var response = await Vdv.Writer.SaveFeedAsync(second);
+        var response = await Vdv.Writer.SaveFeedAsync(SecondFeed());
 
         Assert.Equal(ResponseStatus.Success, response.Status);
         Assert.Equal("OPA,OPC|P9|0|0", await Vdv.ScalarAsync(
@@ -70,9 +67,7 @@ public class ImportTests
     {
         await Vdv.ResetAsync();
 
-        var second = new Vdv452Feed { Version = new VdvFeedVersion { SourceName = "second", SourceTag = "feed-2", ImportedAt = DateTime.Now } };
-        second.Operators.Add(new("OPC", 3, "Operator C"));
-        second.Points["P9"] = new() { Id = "P9", PointTypeNo = 1, Name = "Only" };
+        var second = SecondFeed();
         second.Variants["V9"] = new() { Id = "V9", LineId = "L9", VariantCode = null! };
         var response = await Vdv.Writer.SaveFeedAsync(second);
 
@@ -81,6 +76,14 @@ public class ImportTests
             "SELECT concat_ws('|', (SELECT string_agg(id, ',' ORDER BY id COLLATE \"C\") FROM vdv.operator), (SELECT string_agg(id, ',' ORDER BY id COLLATE \"C\") FROM vdv.point), " +
             "(SELECT COUNT(*) FROM vdv.line))"));
         Assert.Equal("feed-1", (await Vdv.Writer.GetCurrentSourceTagAsync()).Value);
+    }
+
+    private static Vdv452Feed SecondFeed()
+    {
+        var second = new Vdv452Feed { Version = new VdvFeedVersion { BaseVersion = 8, SourceName = "second", SourceTag = "feed-2", ImportedAt = DateTime.Now } };
+        second.Operators.Add(new("OPC", 3, "Operator C"));
+        second.Points["P9"] = new() { Id = "P9", PointTypeNo = 1, Name = "Only" };
+        return second;
     }
 
     [Fact]

@@ -58,7 +58,8 @@ public static class Vdv
 
 /// <summary>
 /// Two operators' lines: L1 (OPA, variants V1a S1-S2-S10 and V1b back) and L2 (OPB, V2a S2-S3);
-/// X1 is not a stop; V1a repeats sequence 2 (with X1), and the feed operator "opa" differs from OPA only in case. Day type 1 runs on 2026-03-02 and 03, day type 2 on 2026-03-08.
+/// X1 is not a stop; V1a repeats sequence 2 (with X1), and the feed operator "opa" differs from OPA
+/// only in case. Day type 1 runs on 2026-03-02 and 03, day type 2 on 2026-03-08.
 /// </summary>
 public static class SampleFeed
 {
