@@ -485,7 +485,7 @@ ORDER BY {String.Join( ", ", orderBy )} LIMIT @page_size OFFSET @skip";
       while( await reader.ReadAsync( cancellationToken ) ) {
         // Each row carries its own operating day, which may differ from the requested one; all
         // times of that row are offsets from its midnight.
-        var days = reader.GetFieldValue<DateOnly>( 0 ); // times come as seconds after midnight of the operating day
+        var rowOperatingDay = reader.GetFieldValue<DateOnly>( 0 ); // times come as seconds after midnight of the operating day
 
         result.Add( new MonitoredStopVisit {
           RecordedAtTime = now,
@@ -501,15 +501,15 @@ ORDER BY {String.Join( ", ", orderBy )} LIMIT @page_size OFFSET @skip";
             OriginName = ReadString( reader, 14 ) ?? "",
             Monitored = false, // timetable data only
             FramedVehicleJourneyRef = new FramedVehicleJourneyRef {
-              DataFrameRef         = days.ToString( "yyyy-MM-dd" ),
+              DataFrameRef         = rowOperatingDay.ToString( "yyyy-MM-dd" ),
               DatedVehicleJourneyRef = reader.GetString( 1 ),
             },
             MonitoredCall = new MonitoredCall {
               StopPointRef     = reader.GetString( 3 ),
               StopPointName    = ReadString( reader, 4 ),
               Order            = reader.GetInt32( 2 ),
-              AimedArrivalTime = ToLocalDateTime( days, reader.GetInt32( 17 ) ),
-              AimedDepartureTime = ToLocalDateTime( days, reader.GetInt32( 18 ) ),
+              AimedArrivalTime = ToLocalDateTime( rowOperatingDay, reader.GetInt32( 17 ) ),
+              AimedDepartureTime = ToLocalDateTime( rowOperatingDay, reader.GetInt32( 18 ) ),
               NoBoarding       = reader.GetBoolean( 19 ),
               NoAlighting      = reader.GetBoolean( 20 ),
             },
