@@ -209,8 +209,8 @@ WHERE  stop_id = @stop_id";
       // Routes are read for the operator check even when not requested, but attached only when
       // asked.
       if( includeRoutes ) {
-        foreach( var p in routes )
-          stop.Routes.Add( p ); }
+        foreach( var route in routes )
+          stop.Routes.Add( route ); }
 
       return stop;
     }
