@@ -345,19 +345,19 @@ ORDER BY {String.Join( ", ", orderBy )} LIMIT @page_size OFFSET @skip";
 
       var hasOperator = !String.IsNullOrWhiteSpace( operatorId );
 
-      var where = new StringBuilder( _routeShapesSql );
-      where.AppendLine( " WHERE 1 = 1" );
+      var sql = new StringBuilder( _routeShapesSql );
+      sql.AppendLine( " WHERE 1 = 1" );
       // The same list matches either the route id or the short name, so one input may select
       // several lines sharing a short name.
       if( routeIds?.Count > 0 )
-        where.AppendLine( " AND ( route_id = ANY( @route_ids ) OR short_name = ANY( @route_ids ) )" ); // accept both the route id and the short name
+        sql.AppendLine( " AND ( route_id = ANY( @route_ids ) OR short_name = ANY( @route_ids ) )" ); // accept both the route id and the short name
       if( variantIds?.Count > 0 )
-        where.AppendLine( " AND variant_id = ANY( @variant_ids )" ); // exact variant selection
+        sql.AppendLine( " AND variant_id = ANY( @variant_ids )" ); // exact variant selection
       if( hasOperator )
-        where.AppendLine( " AND operator_id = @operator_id" );
-      where.AppendLine( " ORDER BY route_id, variant_id, sequence" );
+        sql.AppendLine( " AND operator_id = @operator_id" );
+      sql.AppendLine( " ORDER BY route_id, variant_id, sequence" );
 
-      await using var command = new NpgsqlCommand( where.ToString(), connection );
+      await using var command = new NpgsqlCommand( sql.ToString(), connection );
       if( routeIds?.Count > 0 )
         command.Parameters.AddWithValue( "route_ids", routeIds.ToArray() );
       if( variantIds?.Count > 0 )
